@@ -94,7 +94,7 @@ namespace evvotro.Controllers
         {
             if (ModelState.IsValid)
             {
-                db.Entry(album).State = System.Data.EntityState.Modified;
+                db.Entry(album).State = System.Data.Entity.EntityState.Modified;
                 db.SaveChanges();
                 return RedirectToAction("Index");
             }

@@ -1,0 +1,8 @@
+using System.Web.Mvc;
+
+namespace evvotro.Controllers
+{
+    public class BaseController : Controller
+    {
+    }
+}

@@ -1,0 +1,1 @@
+<%@ Application Inherits="evvotro.MvcApplication" Language="C#" %>
