@@ -16,12 +16,7 @@ namespace ExifLib
         FocalLength = 0x920A
     }
 
-    public class ExifLibException : Exception
-    {
-        public ExifLibException(string message) : base(message)
-        {
-        }
-    }
+    public class ExifLibException(string message) : Exception(message);
 
     public class ExifReader : IDisposable
     {
@@ -41,17 +36,16 @@ namespace ExifLib
         {
             var id = (int)tag;
             var directory = directories.FirstOrDefault(d => d.ContainsTag(id));
-            result = default(T);
+            result = default;
             if (directory == null)
             {
                 return false;
             }
-            object value = typeof(T) == typeof(int[]) ? new[] { (int)directory.GetRational(id).Numerator, (int)directory.GetRational(id).Denominator }
+            result = (T)(typeof(T) == typeof(int[]) ? new[] { (int)directory.GetRational(id).Numerator, (int)directory.GetRational(id).Denominator }
                 : typeof(T) == typeof(DateTime) ? directory.GetDateTime(id)
                 : typeof(T) == typeof(double) ? directory.GetRational(id).ToDouble()
                 : typeof(T) == typeof(string) ? directory.GetString(id)
-                : Convert.ChangeType(directory.GetObject(id), typeof(T));
-            result = (T)value;
+                : Convert.ChangeType(directory.GetObject(id), typeof(T)));
             return true;
         }
 

@@ -1,6 +1,5 @@
-// Stand-in for ImageResizer, which is not served: writes the uploaded image as a JPEG with
-// System.Drawing. mode=max fits it inside width x height and never enlarges it; mode=crop fills
-// the box and cuts off the overflow, anchor=top... keeping the top.
+// Stand-in for ImageResizer, which is not served: writes the uploaded image as a JPEG with System.Drawing.
+// mode=max fits it in width x height, never enlarging it; mode=crop fills the box, anchor=top... keeps the top.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -14,67 +13,40 @@ namespace ImageResizer
     public class Instructions : Dictionary<string, string>
     {
         public Instructions(string query)
+            : base(query.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries).Select(p => p.Split('=')).ToDictionary(p => p[0], p => p[1]))
         {
-            foreach (var pair in query.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries).Select(p => p.Split('=')))
-            {
-                this[pair[0]] = pair[1];
-            }
         }
     }
 
-    public class ImageJob
+    public class ImageJob(HttpPostedFileBase source, string destination, Instructions instructions)
     {
-        private readonly HttpPostedFileBase source;
-        private readonly string destination;
-        private readonly Instructions instructions;
-
-        public ImageJob(HttpPostedFileBase source, string destination, Instructions instructions)
-        {
-            this.source = source;
-            this.destination = destination;
-            this.instructions = instructions;
-        }
-
         public bool CreateParentDirectory { get; set; }
 
         public ImageJob Build()
         {
             source.InputStream.Position = 0;
-            using (var image = Image.FromStream(source.InputStream))
+            using var image = Image.FromStream(source.InputStream);
+            int width = int.Parse(instructions["width"]), height = int.Parse(instructions["height"]);
+            var crop = instructions["mode"] == "crop";
+            double x = width / (double)image.Width, y = height / (double)image.Height, scale = crop ? Math.Max(x, y) : Math.Min(1, Math.Min(x, y));
+            var area = new Rectangle(0, 0, (int)Math.Round(image.Width * scale), (int)Math.Round(image.Height * scale));
+            if (crop)
             {
-                int width = int.Parse(instructions["width"]), height = int.Parse(instructions["height"]);
-                var crop = new Rectangle(0, 0, image.Width, image.Height);
-                var scale = Math.Min(1, Math.Min(width / (double)image.Width, height / (double)image.Height));
-                if (instructions["mode"] == "crop")
-                {
-                    scale = Math.Max(width / (double)image.Width, height / (double)image.Height);
-                    crop.Width = (int)(width / scale);
-                    crop.Height = (int)(height / scale);
-                    crop.X = (image.Width - crop.Width) / 2;
-                    crop.Y = instructions["anchor"].StartsWith("top") ? 0 : (image.Height - crop.Height) / 2;
-                }
-                else
-                {
-                    width = (int)(image.Width * scale);
-                    height = (int)(image.Height * scale);
-                }
-                using (var result = new Bitmap(width, height))
-                {
-                    using (var graphics = Graphics.FromImage(result))
-                    {
-                        graphics.DrawImage(image, new Rectangle(0, 0, width, height), crop, GraphicsUnit.Pixel);
-                    }
-                    if (CreateParentDirectory)
-                    {
-                        Directory.CreateDirectory(Path.GetDirectoryName(destination));
-                    }
-                    // through a managed stream, which maps the path's backslashes as libgdiplus would not
-                    using (var file = File.Create(destination))
-                    {
-                        result.Save(file, ImageFormat.Jpeg);
-                    }
-                }
+                area.X = (width - area.Width) / 2;
+                area.Y = instructions["anchor"].StartsWith("top") ? 0 : (height - area.Height) / 2;
             }
+            using var result = crop ? new Bitmap(width, height) : new Bitmap(area.Width, area.Height);
+            using (var graphics = Graphics.FromImage(result))
+            {
+                graphics.DrawImage(image, area);
+            }
+            if (CreateParentDirectory)
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(destination));
+            }
+            // through a managed stream, which maps the path's backslashes as libgdiplus would not
+            using var file = File.Create(destination);
+            result.Save(file, ImageFormat.Jpeg);
             return this;
         }
     }

@@ -9,32 +9,19 @@ namespace PagedList
     {
         int PageNumber { get; }
         int PageCount { get; }
-        bool HasPreviousPage { get; }
-        bool HasNextPage { get; }
     }
 
-    public class PagedList<T> : List<T>, IPagedList<T>
+    // an IQueryable stays one, so that a database counts and pages it
+    public class PagedList<T>(IEnumerable<T> superset, int pageNumber, int pageSize)
+        : List<T>(superset.AsQueryable().Skip((pageNumber - 1) * pageSize).Take(pageSize)), IPagedList<T>
     {
-        public PagedList(IEnumerable<T> superset, int pageNumber, int pageSize)
-        {
-            // an IQueryable stays one, so a database counts and pages it
-            var query = superset.AsQueryable();
-            PageNumber = pageNumber;
-            PageCount = (int)Math.Ceiling(query.Count() / (double)pageSize);
-            AddRange(query.Skip((pageNumber - 1) * pageSize).Take(pageSize));
-        }
-
-        public int PageNumber { get; private set; }
-        public int PageCount { get; private set; }
-        public bool HasPreviousPage { get { return PageNumber > 1; } }
-        public bool HasNextPage { get { return PageNumber < PageCount; } }
+        public int PageNumber { get; } = pageNumber;
+        public int PageCount { get; } = (int)Math.Ceiling(superset.AsQueryable().Count() / (double)pageSize);
     }
 
     public static class PagedListExtensions
     {
-        public static IPagedList<T> ToPagedList<T>(this IEnumerable<T> superset, int pageNumber, int pageSize)
-        {
-            return new PagedList<T>(superset, pageNumber, pageSize);
-        }
+        public static IPagedList<T> ToPagedList<T>(this IEnumerable<T> superset, int pageNumber, int pageSize) =>
+            new PagedList<T>(superset, pageNumber, pageSize);
     }
 }

@@ -1,6 +1,5 @@
-// Stand-in for WebMatrix.WebData (SimpleMembership), which is not served: the members that the
-// site calls. Accounts are rows of the site's user table; salted password hashes and roles live
-// in two tables of its own.
+// Stand-in for WebMatrix.WebData (SimpleMembership), which is not served. Accounts are rows of the
+// site's user table; password hashes and roles are in two tables of its own.
 using System;
 using System.Collections.Generic;
 using System.Configuration;
@@ -15,31 +14,24 @@ namespace WebMatrix.WebData
     public static class WebSecurity
     {
         private static ConnectionStringSettings settings;
-        private static string userIdQuery, userTable, userNameColumn;
+        private static string userTable, userIdColumn, userNameColumn;
 
         public static void InitializeDatabaseConnection(string connectionStringName, string userTableName, string userIdColumn, string userNameColumn, bool autoCreateTables)
         {
             settings = ConfigurationManager.ConnectionStrings[connectionStringName];
-            userIdQuery = "SELECT " + userIdColumn + " FROM " + userTableName + " WHERE " + userNameColumn + " = @p0";
             userTable = userTableName;
+            WebSecurity.userIdColumn = userIdColumn;
             WebSecurity.userNameColumn = userNameColumn;
             if (autoCreateTables)
             {
-                Query("CREATE TABLE IF NOT EXISTS webpages_Membership (UserId INTEGER PRIMARY KEY, Salt TEXT, Password TEXT)");
-                Query("CREATE TABLE IF NOT EXISTS webpages_UsersInRoles (UserId INTEGER, RoleName TEXT)");
+                Query("CREATE TABLE IF NOT EXISTS webpages_Membership (UserId INTEGER PRIMARY KEY, Salt TEXT, Password TEXT);"
+                    + "CREATE TABLE IF NOT EXISTS webpages_UsersInRoles (UserId INTEGER, RoleName TEXT)");
             }
         }
 
-        public static int CurrentUserId
-        {
-            get
-            {
-                var user = HttpContext.Current.User;
-                return user != null && user.Identity.IsAuthenticated ? GetUserId(user.Identity.Name) : -1;
-            }
-        }
+        public static int CurrentUserId => HttpContext.Current.Request.IsAuthenticated ? GetUserId(HttpContext.Current.User.Identity.Name) : -1;
 
-        public static string CreateUserAndAccount(string userName, string password, object propertyValues)
+        public static void CreateUserAndAccount(string userName, string password, object propertyValues)
         {
             if (string.IsNullOrEmpty(userName) || string.IsNullOrEmpty(password) || GetUserId(userName) != -1)
             {
@@ -51,7 +43,6 @@ namespace WebMatrix.WebData
                 + ") VALUES (" + string.Join(", ", values.Select((v, i) => "@p" + i)) + ")", values);
             var salt = Convert.ToBase64String(Guid.NewGuid().ToByteArray());
             Query("INSERT INTO webpages_Membership VALUES (@p0, @p1, @p2)", GetUserId(userName), salt, Hash(password, salt));
-            return null;
         }
 
         public static bool Login(string userName, string password)
@@ -65,57 +56,37 @@ namespace WebMatrix.WebData
             return true;
         }
 
-        public static void Logout()
-        {
-            FormsAuthentication.SignOut();
-        }
+        public static void Logout() => FormsAuthentication.SignOut();
 
-        internal static string[] GetRolesForUser(string userName)
+        internal static int GetUserId(string userName)
         {
-            return Query("SELECT RoleName FROM webpages_UsersInRoles WHERE UserId = @p0", GetUserId(userName)).ToArray();
-        }
-
-        private static int GetUserId(string userName)
-        {
-            var id = Query(userIdQuery, userName);
+            var id = Query("SELECT " + userIdColumn + " FROM " + userTable + " WHERE " + userNameColumn + " = @p0", userName);
             return id.Count == 0 ? -1 : int.Parse(id[0]);
         }
 
-        private static string Hash(string password, string salt)
-        {
-            using (var pbkdf2 = new Rfc2898DeriveBytes(password, Convert.FromBase64String(salt), 10000))
-            {
-                return Convert.ToBase64String(pbkdf2.GetBytes(32));
-            }
-        }
+        private static string Hash(string password, string salt) =>
+            Convert.ToBase64String(new Rfc2898DeriveBytes(password, Convert.FromBase64String(salt), 10000).GetBytes(32));
 
         // runs the SQL with the values as parameters @p0, @p1...; returns every value that it reads, as text
-        private static List<string> Query(string sql, params object[] values)
+        internal static List<string> Query(string sql, params object[] values)
         {
             var result = new List<string>();
-            using (var connection = DbProviderFactories.GetFactory(settings.ProviderName).CreateConnection())
-            using (var command = connection.CreateCommand())
+            using var connection = DbProviderFactories.GetFactory(settings.ProviderName).CreateConnection();
+            using var command = connection.CreateCommand();
+            connection.ConnectionString = settings.ConnectionString;
+            connection.Open();
+            command.CommandText = sql;
+            foreach (var value in values)
             {
-                connection.ConnectionString = settings.ConnectionString;
-                connection.Open();
-                command.CommandText = sql;
-                for (var i = 0; i < values.Length; i++)
-                {
-                    var parameter = command.CreateParameter();
-                    parameter.ParameterName = "@p" + i;
-                    parameter.Value = values[i];
-                    command.Parameters.Add(parameter);
-                }
-                using (var reader = command.ExecuteReader())
-                {
-                    while (reader.Read())
-                    {
-                        for (var i = 0; i < reader.FieldCount; i++)
-                        {
-                            result.Add(Convert.ToString(reader.GetValue(i)));
-                        }
-                    }
-                }
+                var parameter = command.CreateParameter();
+                parameter.ParameterName = "@p" + command.Parameters.Count;
+                parameter.Value = value;
+                command.Parameters.Add(parameter);
+            }
+            using var reader = command.ExecuteReader();
+            while (reader.Read())
+            {
+                result.AddRange(Enumerable.Range(0, reader.FieldCount).Select(i => Convert.ToString(reader.GetValue(i))));
             }
             return result;
         }
@@ -125,23 +96,18 @@ namespace WebMatrix.WebData
     {
         public override string ApplicationName { get; set; }
 
-        public override string[] GetRolesForUser(string username)
-        {
-            return WebSecurity.GetRolesForUser(username);
-        }
+        public override string[] GetRolesForUser(string username) =>
+            WebSecurity.Query("SELECT RoleName FROM webpages_UsersInRoles WHERE UserId = @p0", WebSecurity.GetUserId(username)).ToArray();
 
-        public override bool IsUserInRole(string username, string roleName)
-        {
-            return GetRolesForUser(username).Contains(roleName);
-        }
+        public override bool IsUserInRole(string username, string roleName) => GetRolesForUser(username).Contains(roleName);
 
-        public override void AddUsersToRoles(string[] usernames, string[] roleNames) { throw new NotSupportedException(); }
-        public override void CreateRole(string roleName) { throw new NotSupportedException(); }
-        public override bool DeleteRole(string roleName, bool throwOnPopulatedRole) { throw new NotSupportedException(); }
-        public override string[] FindUsersInRole(string roleName, string usernameToMatch) { throw new NotSupportedException(); }
-        public override string[] GetAllRoles() { throw new NotSupportedException(); }
-        public override string[] GetUsersInRole(string roleName) { throw new NotSupportedException(); }
-        public override void RemoveUsersFromRoles(string[] usernames, string[] roleNames) { throw new NotSupportedException(); }
-        public override bool RoleExists(string roleName) { throw new NotSupportedException(); }
+        public override void AddUsersToRoles(string[] usernames, string[] roleNames) => throw new NotSupportedException();
+        public override void CreateRole(string roleName) => throw new NotSupportedException();
+        public override bool DeleteRole(string roleName, bool throwOnPopulatedRole) => throw new NotSupportedException();
+        public override string[] FindUsersInRole(string roleName, string usernameToMatch) => throw new NotSupportedException();
+        public override string[] GetAllRoles() => throw new NotSupportedException();
+        public override string[] GetUsersInRole(string roleName) => throw new NotSupportedException();
+        public override void RemoveUsersFromRoles(string[] usernames, string[] roleNames) => throw new NotSupportedException();
+        public override bool RoleExists(string roleName) => throw new NotSupportedException();
     }
 }

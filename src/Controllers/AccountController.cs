@@ -6,16 +6,8 @@ namespace evvotro.Controllers
 {
     public class AccountController : BaseController
     {
-        //
-        // GET: /Account/Login
-        public ActionResult Login(string returnUrl)
-        {
-            ViewBag.ReturnUrl = returnUrl;
-            return View();
-        }
+        public ActionResult Login() => View();
 
-        //
-        // POST: /Account/Login
         [HttpPost]
         [ValidateAntiForgeryToken]
         public ActionResult Login(string userName, string password, string returnUrl)
@@ -25,12 +17,9 @@ namespace evvotro.Controllers
                 return Url.IsLocalUrl(returnUrl) ? (ActionResult)Redirect(returnUrl) : RedirectToAction("Index", "Archive");
             }
             ModelState.AddModelError("", "Uživatelské jméno nebo heslo není správné.");
-            ViewBag.ReturnUrl = returnUrl;
             return View();
         }
 
-        //
-        // POST: /Account/LogOff
         [HttpPost]
         [ValidateAntiForgeryToken]
         public ActionResult LogOff()
@@ -39,15 +28,8 @@ namespace evvotro.Controllers
             return RedirectToAction("Index", "Archive");
         }
 
-        //
-        // GET: /Account/Register
-        public ActionResult Register()
-        {
-            return View("Login");
-        }
+        public ActionResult Register() => View("Login");
 
-        //
-        // POST: /Account/Register
         [HttpPost]
         [ValidateAntiForgeryToken]
         public ActionResult Register(string userName, string password, string fullName, int uco = 0)

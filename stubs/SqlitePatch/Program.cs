@@ -1,7 +1,5 @@
-// Build step, not a stand-in: writes a copy of System.Data.SQLite.EF6 1.0.115.5 that runs on
-// System.Data.SQLite 2.0.4. It points the reference at 2.0.4, calls the four-argument
-// ParseConnectionString (strict = false) and replaces last_rows_affected() with SQLite's changes().
-// Usage: SqlitePatch <System.Data.SQLite.EF6.dll> <System.Data.SQLite.dll> <output.dll>
+// Build step: copies System.Data.SQLite.EF6 (args[0]) to args[2], fitted to System.Data.SQLite 2.0.4 (args[1]):
+// its reference, ParseConnectionString's new strict argument (false), and changes() for last_rows_affected().
 using System.Linq;
 using Mono.Cecil;
 using Mono.Cecil.Cil;
@@ -11,7 +9,7 @@ var module = ModuleDefinition.ReadModule(args[0]);
 module.AssemblyReferences.Single(r => r.Name == "System.Data.SQLite").Version = sqlite.Assembly.Name.Version;
 module.Attributes &= ~ModuleAttributes.StrongNameSigned;
 var parse = module.ImportReference(sqlite.GetType("System.Data.SQLite.SQLiteConnection").Methods
-    .Single(m => m.Name == "ParseConnectionString" && m.Parameters.Count == 4 && m.Parameters[0].ParameterType.Name == "String"));
+    .Single(m => m.Name == "ParseConnectionString" && m.Parameters.Count == 4));
 
 foreach (var method in module.GetTypes().SelectMany(t => t.Methods).Where(m => m.HasBody))
 {
