@@ -1,6 +1,5 @@
 #!/bin/bash
-# ./run.sh: builds and serves the site at http://127.0.0.1:8080 (nginx, fastcgi-mono-server4)
-# ./run.sh test: serves a copy with a fresh database at port 8090 and runs tests/
+# ./run.sh serves the site at :8080; ./run.sh test tests a fresh copy at :8090 (see README)
 set -e
 cd "$(dirname "$0")"
 dotnet build src/evvotro.csproj -nologo -v q

@@ -67,7 +67,7 @@ namespace WebMatrix.WebData
         private static string Hash(string password, string salt) =>
             Convert.ToBase64String(new Rfc2898DeriveBytes(password, Convert.FromBase64String(salt), 10000).GetBytes(32));
 
-        // runs the SQL with the values as parameters @p0, @p1...; returns every value that it reads, as text
+        // values are parameters @p0, @p1...; returns every value read, as text
         internal static List<string> Query(string sql, params object[] values)
         {
             var result = new List<string>();

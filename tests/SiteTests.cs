@@ -3,7 +3,7 @@ using System.Text.RegularExpressions;
 using Microsoft.Data.Sqlite;
 using Xunit;
 
-// Drives the site that run.sh started with a fresh database (SITE_URL); reads its database and files (SITE_DIR).
+// Drives the site that run.sh started (SITE_URL) and reads its database and files (SITE_DIR).
 public class SiteTests
 {
     static readonly string Dir = Environment.GetEnvironmentVariable("SITE_DIR");
@@ -49,6 +49,7 @@ public class SiteTests
         Assert.EndsWith("/Error/AlbumClosed", await Upload(user, Album(active: false), Jpeg));
         await Upload(user, album, Jpeg, "X");
         Assert.Equal("1", Sql("SELECT count(*) FROM Photos WHERE AlbumId = @p0", album));
+        Assert.EndsWith("/Error/NotAuthor", await Post(Client(), $"/Archive/Delete/{photo}"));
         await Post(user, $"/Archive/Delete/{photo}");
         Assert.Equal("0", Sql("SELECT count(*) FROM Photos WHERE AlbumId = @p0", album));
         Assert.DoesNotContain(files, File.Exists);
@@ -66,6 +67,7 @@ public class SiteTests
         Assert.All(new[] { "Jana majitel (4242)", "Canon EOS 5D", "1/125 s", ">400<", "50 mm", "f/2,8", "01.05.2013 10:20:30" }, value => Assert.Contains(value, detail));
         Assert.True((await Sees(admin)).Item1);
         Assert.Equal((false, "/Error/PhotoDetailPermissions"), await Sees(other));
+        Assert.EndsWith("/Error/PhotoDetailPermissions", await Get(other, $"/Archive/Download/{photo}"));
         await Get(admin, $"/Archive/PublishPhoto/{photo}");
         Assert.True((await Sees(other)).Item1);
         await Get(admin, $"/Archive/UnpublishPhoto/{photo}");
@@ -117,7 +119,7 @@ public class SiteTests
 
     static async Task<string> Get(HttpClient client, string url) => await Read(await client.GetAsync(url));
 
-    // sends the name-value pairs (a byte[] value is the file) with one of the client's anti-forgery tokens
+    // a byte[] value is the file
     static async Task<string> Post(HttpClient client, string url, params object[] pairs)
     {
         var token = Regex.Match(await client.GetStringAsync("/Account/Login"), "Token\" type=\"hidden\" value=\"([^\"]+)").Groups[1].Value;

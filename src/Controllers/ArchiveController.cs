@@ -36,6 +36,10 @@ namespace evvotro.Controllers
 		public ActionResult DeletePhoto(int id)
 		{
 			Photo photo = db.Photos.Find(id);
+			if (WebSecurity.CurrentUserId != photo.UserId && !User.IsInRole("admin"))
+			{
+				return RedirectToAction("NotAuthor", "Error");
+			}
 			CustomEvent userEvent = new CustomEvent("Smazaná fotografie", "Uživatel " + User.Identity.Name + " smazal fotografii (" + photo.Name + ")", photo.PhotoId);
 			db.Events.Add(userEvent);
 			db.Photos.Remove(photo);
@@ -297,9 +301,13 @@ namespace evvotro.Controllers
 		}
 
 		// download photo in original quality
-		public FileResult Download(int id)
+		public ActionResult Download(int id)
 		{
 			Photo photo = db.Photos.Find(id);
+			if (!photo.isPublic && WebSecurity.CurrentUserId != photo.UserId && !User.IsInRole("admin"))
+			{
+				return RedirectToAction("PhotoDetailPermissions", "Error");
+			}
 			string albumId = Convert.ToString(photo.AlbumId);
 			string courseId = Convert.ToString(photo.Album.CourseId);
 			string year = photo.Album.Year;
@@ -318,7 +326,7 @@ namespace evvotro.Controllers
 			{
 				var file = Path.Combine(Server.MapPath(path), filename);
 
-				var reader = new ExifReader(file);
+				using var reader = new ExifReader(file);
 
 				string makeAndModel;
 				reader.GetTagValue<string>(ExifTags.Model, out makeAndModel);
@@ -343,7 +351,7 @@ namespace evvotro.Controllers
 					}
 					else
 					{
-						string exposureLongS = Convert.ToString(exposureTime[0]) + " s";
+						string exposureLongS = Convert.ToString((double)exposureTime[0] / exposureTime[1]) + " s";
 						exifData.Add(exposureLongS);
 					}
 				}
@@ -388,9 +396,7 @@ namespace evvotro.Controllers
 
 				DateTime dateTaken;
 				bool foundDate = reader.GetTagValue<DateTime>(ExifTags.DateTimeDigitized, out dateTaken);
-				exifData.Add(Convert.ToString(dateTaken));
-
-				reader.Dispose();
+				exifData.Add(foundDate ? Convert.ToString(dateTaken) : "N/A");
 			}
 			catch (ExifLibException ele)
 			{

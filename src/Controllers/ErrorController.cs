@@ -7,7 +7,7 @@ namespace evvotro.Controllers
         public ActionResult FileTooBig() => Error("Fotografie je větší než 5 MB.");
         public ActionResult AlbumClosed() => Error("Album je uzavřené, nelze do něj nahrávat.");
         public ActionResult OnlyJpg() => Error("Nahrávat lze pouze fotografie ve formátu JPEG.");
-        public ActionResult NotAuthor() => Error("Komentovat může jen autor fotografie.");
+        public ActionResult NotAuthor() => Error("Toto smí jen autor fotografie.");
         public ActionResult PhotoDetailPermissions() => Error("Tuto fotografii nemáte oprávnění zobrazit.");
 
         private ActionResult Error(string message)
