@@ -84,7 +84,7 @@ namespace evvotro.Controllers
 			{
 				var album = db.Albums.Find(photo.AlbumId);
 
-				if (!(photo.isPublic) && WebSecurity.CurrentUserId != photo.UserProfile.UserId)
+				if (!photo.isPublic && WebSecurity.CurrentUserId != photo.UserProfile.UserId)
 				{
 					if (!User.IsInRole("admin"))
 					{
@@ -95,11 +95,10 @@ namespace evvotro.Controllers
 				string albumId = Convert.ToString(photo.AlbumId);
 				string courseId = Convert.ToString(album.CourseId);
 				string year = album.Year;
-				string thumbnailPath = "~/Content/Archive/Display/" + courseId + "\\" + albumId + "\\" + year + "\\{0}";
+				string displayPath = "~/Content/Archive/Display/" + courseId + "\\" + albumId + "\\" + year + "\\{0}";
 				string originalPath = "~/Content/Archive/Original/" + courseId + "/" + albumId + "/" + year + "/";
-				string spath = Path.Combine(Server.MapPath("~/Content/Archive/"), thumbnailPath);
 
-				ViewBag.image = thumbnailPath;
+				ViewBag.image = displayPath;
 
 				int pageNumber = (page ?? 1);
 				ViewBag.comments = photo.Comments.ToPagedList(pageNumber, 3);
@@ -132,15 +131,15 @@ namespace evvotro.Controllers
 			}
 
 			var album = db.Albums.Find(id);
-			string courseId = Convert.ToString(db.Albums.Find(id).CourseId);
-			string albumId = Convert.ToString(db.Albums.Find(id).AlbumId);
-			string year = db.Albums.Find(id).Year;
+			string courseId = Convert.ToString(album.CourseId);
+			string albumId = Convert.ToString(album.AlbumId);
+			string year = album.Year;
 			ViewBag.path = "~/Content/Archive/Thumbnail/" + courseId + "/" + albumId + "/" + year + "/{0}";
-			ViewBag.AlbumName = db.Albums.Find(id).Name;
-			ViewBag.AlbumYear = db.Albums.Find(id).Year;
-			ViewBag.AlbumId = db.Albums.Find(id).AlbumId;
-			ViewBag.active = db.Albums.Find(id).Active;
-			ViewBag.courseId = db.Albums.Find(id).CourseId;
+			ViewBag.AlbumName = album.Name;
+			ViewBag.AlbumYear = album.Year;
+			ViewBag.AlbumId = album.AlbumId;
+			ViewBag.active = album.Active;
+			ViewBag.courseId = album.CourseId;
 
 			int pageNumber = (page ?? 1);
 
@@ -182,7 +181,7 @@ namespace evvotro.Controllers
 				return RedirectToAction("FileTooBig", "Error");
 			}
 			//nelze nahrat do neaktivni sbirky
-			if (!(db.Albums.Find(photo.AlbumId).Active))
+			if (!db.Albums.Find(photo.AlbumId).Active)
 			{
 				return RedirectToAction("AlbumClosed", "Error");
 			}
@@ -207,16 +206,14 @@ namespace evvotro.Controllers
 					string uploadedFileDisplayLocation = Path.Combine(displayPath, newFileName);
 					string uploadedFileThumbLocation = Path.Combine(thumbPath, newFileName);
 
-					if (!System.IO.Directory.Exists(originalPath))
+					if (!Directory.Exists(originalPath))
 					{
-						System.IO.Directory.CreateDirectory(originalPath);
+						Directory.CreateDirectory(originalPath);
 					}
 
 					file.SaveAs(uploadedFileOriginalLocation);
 
-					FileInfo f = new FileInfo(uploadedFileOriginalLocation);
-					bool isJpeg = f.IsJpeg();
-					if (!(isJpeg))
+					if (!new FileInfo(uploadedFileOriginalLocation).IsJpeg())
 					{
 						System.IO.File.Delete(uploadedFileOriginalLocation);
 						return RedirectToAction("OnlyJpg", "Error");
@@ -258,7 +255,7 @@ namespace evvotro.Controllers
 		{
 			Photo photo = db.Photos.Find(comment.PhotoId);
 
-			if ((WebSecurity.CurrentUserId != photo.UserId))
+			if (WebSecurity.CurrentUserId != photo.UserId)
 			{
 				if (!User.IsInRole("admin"))
 				{
@@ -313,10 +310,10 @@ namespace evvotro.Controllers
 			string year = photo.Album.Year;
 			string file = "Original/" + courseId + "\\" + albumId + "\\" + year + "\\";
 
-			string fn = System.IO.Path.Combine(Server.MapPath("~/Content/Archive/"), file, photo.FileName);
+			string filePath = Path.Combine(Server.MapPath("~/Content/Archive/"), file, photo.FileName);
 			ViewBag.image = file;
 
-			return File(fn, "application/octet-stream", photo.FileName);
+			return File(filePath, "application/octet-stream", photo.FileName);
 		}
 
 		public List<string> readExif(string path, string filename)
@@ -343,16 +340,13 @@ namespace evvotro.Controllers
 				reader.GetTagValue<int[]>(ExifTags.ExposureTime, out exposureTime);
 				if (exposureTime != null)
 				{
-					string exposureTimeS = exposureTime[0] + "" + "/" + exposureTime[1];
-					if ((exposureTime[0] < exposureTime[1]))
+					if (exposureTime[0] < exposureTime[1])
 					{
-						string exposureShortS = exposureTimeS + " s";
-						exifData.Add(exposureShortS);
+						exifData.Add(exposureTime[0] + "/" + exposureTime[1] + " s");
 					}
 					else
 					{
-						string exposureLongS = Convert.ToString((double)exposureTime[0] / exposureTime[1]) + " s";
-						exifData.Add(exposureLongS);
+						exifData.Add((double)exposureTime[0] / exposureTime[1] + " s");
 					}
 				}
 				else
@@ -364,7 +358,7 @@ namespace evvotro.Controllers
 				reader.GetTagValue<ushort>(ExifTags.ISOSpeedRatings, out isoSpeed);
 				if (isoSpeed != 0)
 				{
-					exifData.Add(Convert.ToString((isoSpeed)));
+					exifData.Add(Convert.ToString(isoSpeed));
 				}
 				else
 				{
@@ -375,7 +369,7 @@ namespace evvotro.Controllers
 				reader.GetTagValue<int[]>(ExifTags.FocalLength, out focalLength);
 				if (focalLength != null)
 				{
-					exifData.Add(Convert.ToString((focalLength[0] / focalLength[1]) + " mm"));
+					exifData.Add(focalLength[0] / focalLength[1] + " mm");
 				}
 				else
 				{
@@ -387,7 +381,7 @@ namespace evvotro.Controllers
 				reader.GetTagValue<double>(ExifTags.FNumber, out aperture);
 				if (aperture != 0)
 				{
-					exifData.Add(Convert.ToString("f/" + aperture));
+					exifData.Add("f/" + aperture);
 				}
 				else
 				{
