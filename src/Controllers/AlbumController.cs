@@ -21,10 +21,10 @@ namespace evvotro.Controllers
         // GET: /Album/AdminCourseDetail/5
         public ActionResult AdminCourseDetail(String year, int courseId)
         {
-            var album = db.Albums.Where(p => p.Year == year && p.CourseId == courseId).OrderBy(p => p.AlbumId); 
+            var albums = db.Albums.Where(p => p.Year == year && p.CourseId == courseId).OrderBy(p => p.AlbumId); 
             ViewBag.courseId = courseId;
             ViewBag.identification = db.Courses.Find(courseId).CourseName + " (" + year + ")";
-            return View(album);
+            return View(albums);
         }
 
 
@@ -125,19 +125,19 @@ namespace evvotro.Controllers
         [HttpPost]
         public ActionResult DeleteConfirmed(int id)
         {
-            IOrderedQueryable<Photo> ph = db.Photos.Where(p => p.AlbumId == id).OrderBy(p => p.PhotoId);
-            CustomEvent editPhotos = new CustomEvent("Smazány fotografie", "Byly smazány " + ph.Count() + " fotografie.", 0);
+            IOrderedQueryable<Photo> photos = db.Photos.Where(p => p.AlbumId == id).OrderBy(p => p.PhotoId);
+            CustomEvent photosEvent = new CustomEvent("Smazány fotografie", "Byly smazány " + photos.Count() + " fotografie.", 0);
 
-            foreach (Photo p in ph.ToList())
+            foreach (Photo p in photos.ToList())
             {
                 DeletePhoto(p.PhotoId);
             }
           
             Album album = db.Albums.Find(id);
-            CustomEvent event1= new CustomEvent("Smazán album", "Uživatel "+User.Identity.Name+" smazal album (" + album.Name + ")", album.AlbumId);
+            CustomEvent albumEvent= new CustomEvent("Smazán album", "Uživatel "+User.Identity.Name+" smazal album (" + album.Name + ")", album.AlbumId);
 
-            db.Events.Add(editPhotos);
-            db.Events.Add(event1);
+            db.Events.Add(photosEvent);
+            db.Events.Add(albumEvent);
             db.Albums.Remove(album);
             db.SaveChanges();
             return RedirectToAction("Index");
@@ -174,25 +174,25 @@ namespace evvotro.Controllers
         [Authorize(Roles = "admin")]
         public void DeletePhoto(int id)
         {
-            Photo ph = db.Photos.Find(id);
+            Photo photo = db.Photos.Find(id);
 
-            db.Photos.Remove(ph);
+            db.Photos.Remove(photo);
 
             db.SaveChanges();
 
-            Album alb = db.Albums.Find(ph.AlbumId);
+            Album album = db.Albums.Find(photo.AlbumId);
 
-            string AlbId = Convert.ToString(ph.AlbumId);
-            string CouId = Convert.ToString(alb.CourseId);
-            string Yea = alb.Year;
-            string insertOrginal = CouId + "/" + AlbId + "/" + Yea + "/";
+            string albumId = Convert.ToString(photo.AlbumId);
+            string courseId = Convert.ToString(album.CourseId);
+            string year = album.Year;
+            string fileLocation = courseId + "/" + albumId + "/" + year + "/";
 
-            var imageThumbP = System.IO.Path.Combine(Server.MapPath("~/Content/Archive/Thumbnail/"), insertOrginal+ph.FileName);
-            System.IO.File.Delete(imageThumbP);
-            var imageDisplayP = System.IO.Path.Combine(Server.MapPath("~/Content/Archive/Display/"), insertOrginal+ph.FileName);
-            System.IO.File.Delete(imageDisplayP);
-            var imageOriginalP = System.IO.Path.Combine(Server.MapPath("~/Content/Archive/Original/"), insertOrginal+ph.FileName);
-            System.IO.File.Delete(imageOriginalP);
+            var thumbPath = System.IO.Path.Combine(Server.MapPath("~/Content/Archive/Thumbnail/"), fileLocation+photo.FileName);
+            System.IO.File.Delete(thumbPath);
+            var displayPath = System.IO.Path.Combine(Server.MapPath("~/Content/Archive/Display/"), fileLocation+photo.FileName);
+            System.IO.File.Delete(displayPath);
+            var originalPath = System.IO.Path.Combine(Server.MapPath("~/Content/Archive/Original/"), fileLocation+photo.FileName);
+            System.IO.File.Delete(originalPath);
         }
 
 
